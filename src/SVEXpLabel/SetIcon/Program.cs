@@ -43,7 +43,8 @@ namespace SetIcon
                         progs = System.Environment.GetFolderPath(
                                      Environment.SpecialFolder.Programs);
                         Type Wtype = Type.GetTypeFromCLSID(new Guid(
-                                             "72C24DD5-D70A-438B-8A42-98424B88AFB8"));
+                                             "72C24DD5-D70A-438B-8A42-98424B88AFB8"))
+                                     ?? Type.GetType("IWshRuntimeLibrary.WshShell");
                         dynamic shell = Activator.CreateInstance(Wtype);
                         wlog = new StreamWriter(exedir + @"\SetIcon.txt", true);
 
